@@ -56,7 +56,7 @@ namespace LD26
 			if( !d6.XBOX && xgame.fullscreen )
 			{
 				d6.game.Window.BeginScreenDeviceChange(true);
-				d6.game.Window.EndScreenDeviceChange(GraphicsAdapter.DefaultAdapter.DeviceName);
+				d6.game.Window.EndScreenDeviceChange(d6.game.Window.ScreenDeviceName);
 			}
 			
 		}
@@ -81,7 +81,7 @@ namespace LD26
 			xgame.AfterDraw();
 		}
 		
-		protected override sealed void OnExiting(object sender, EventArgs args)
+		protected override sealed void OnExiting(object sender, ExitingEventArgs args)
 		{
 			d6.QuitClean();
 			base.OnExiting(sender, args);

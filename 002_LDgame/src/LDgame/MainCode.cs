@@ -36,7 +36,7 @@ namespace LDgame
             d6.PostResY = graphics.PreferredBackBufferHeight/4;
             d6.awakening(graphics, this, Content, ldgame.GameStart);
             d6.game.Window.BeginScreenDeviceChange(true);
-            d6.game.Window.EndScreenDeviceChange(GraphicsAdapter.DefaultAdapter.DeviceName);
+            d6.game.Window.EndScreenDeviceChange(d6.game.Window.ScreenDeviceName);
         }
         protected sealed override void Update(GameTime gametime)
         {

@@ -116,7 +116,7 @@ namespace LD26
 			
 			//Teinte du shader
 			foreach(ModelMesh mesh in meshRenderList)
-				if(shaderMode == ShaderMode.StaticShader)
+				if(shaderMode == ShaderMode.Static)
 				for(int i=0; i < mesh.Effects.Count; ++i)
 			    {
 			        Effect meshEffect = mesh.Effects[i];

@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Media;
-using Griffon;
+using Griffon; using BlastProcessing;
 
 
 namespace LD26
@@ -26,7 +26,7 @@ namespace LD26
         }
 
 
-        protected override bool LoadObjets(ModelMesh mesh, string meshName)
+        protected override bool LoadObjets(ModelMesh mesh)
         {
            return xgame.LoadObjetsCommuns(mesh, scenegraph);
 
@@ -54,7 +54,7 @@ namespace LD26
             inter.meshLoadCallback = LoadObjets;
 
             inter.scale = 1f;
-            inter.CollisionDataPath = "Maps/map_collision";
+            inter.ModeleColNom = "Maps/map_collision";
             inter.modele = "Maps/map";
             inter.shadowEmit = true;
 
@@ -86,7 +86,7 @@ namespace LD26
 
        
 
-        protected override bool LoadObjets(ModelMesh mesh, string meshName)
+        protected override bool LoadObjets(ModelMesh mesh)
         {
             return true;
         }

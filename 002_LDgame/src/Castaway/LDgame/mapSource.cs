@@ -49,6 +49,7 @@ namespace LDgame
             {
                 scenegraph = scene,
                 nom = "map",
+                positionY = 50000f,
                 scale = 1,
                 modele = "Maps/map1_back"
             };

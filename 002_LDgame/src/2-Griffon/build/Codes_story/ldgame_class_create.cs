@@ -9,7 +9,9 @@ namespace LDgame
     {
         public static NPC Mob(SceneGraph scene, ModelMesh mesh)
         {
-            return null;
+            NPC npc = new NPC(scene);
+            npc.position = mesh.BoundingSphere.Center;
+            return npc;
         }
 
 	    public static SceneObjet3D Trigger(SceneGraph scenegraph, ModelMesh mesh, voidModObjet3D callback)

@@ -486,13 +486,13 @@ namespace LD26
                 Transparent = true;
                 alphaAdd = -0.8f;
 
-                Schedule(3000, delegate
+                Schedule(3000, delegate()
                 {
                     isInvis = false;
                     alphaAdd = 0;
                     Transparent = false;
                 });
-                Schedule(10000, delegate
+                Schedule(10000, delegate()
                 {
                     InviReload.Play();
                     reloadInvis = false;
@@ -516,7 +516,7 @@ namespace LD26
             {
                 message.image = "UIs/jump";
             }
-            Schedule(10000, delegate
+            Schedule(10000, delegate()
             {
                 message.visible = false;
             }); 
@@ -538,7 +538,7 @@ namespace LD26
             {
                 message.image = "UIs/crouch";
             }
-            Schedule(10000, delegate
+            Schedule(10000, delegate()
             {
                 message.visible = false;
             });
@@ -560,7 +560,7 @@ namespace LD26
             {
                 message.image = "UIs/invis";
             }
-            Schedule(10000, delegate
+            Schedule(10000, delegate()
             {
                 message.visible = false;
             });
@@ -591,7 +591,7 @@ namespace LD26
             message.fullscreen = true;
             message.layerDepth = 0.5f;
             message.image = "UIs/documents";
-            Schedule(10000, delegate
+            Schedule(10000, delegate()
             {
                 message.visible = false;
             });
@@ -618,7 +618,7 @@ namespace LD26
             xgame.camera.RotateYsmooth(-90, 0.7f, 2);
             FallSon.Play();
 
-            Schedule(400, delegate
+            Schedule(400, delegate()
             {
                 avionSon.Play();
             });
