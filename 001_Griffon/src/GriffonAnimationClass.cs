@@ -175,7 +175,7 @@ namespace Griffon
                 bakeFrames = true;
                 resetKeyframe = false;
             }
-            else if (blendMode == BlendMode.Straight)
+            else if (blendMode == BlendMode.Instant)
             {
                 // first do stock transformations
                 boneTransforms.CopyTo(oldBoneTransforms, 0);
@@ -251,7 +251,7 @@ namespace Griffon
         {
             Quaternion qua = Quaternion.CreateFromRotationMatrix(worldTransforms[boneIndex]);
             rotMatrix = Matrix.CreateFromQuaternion(qua);
-            Vector3 euler = qua.QuaternionToEuler();
+            Vector3 euler = d6.QuaternionToEuler(qua);
             euler.X = MathHelper.ToDegrees(euler.X);
             euler.Y = MathHelper.ToDegrees(euler.Y);
             euler.Z = MathHelper.ToDegrees(euler.Z);
@@ -461,7 +461,7 @@ namespace Griffon
                         BlendTransformsProgressiveTo(targetBoneTransforms);
                     }
 
-                    else if (blendMode == BlendMode.Straight)
+                    else if (blendMode == BlendMode.Instant)
                     {
                         boneTransforms = targetBoneTransforms;
                         blend = 2f; // purposefully because we want to hit the condition so we dont have to duplicate code

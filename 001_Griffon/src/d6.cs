@@ -270,8 +270,11 @@ namespace Griffon
         public static voidModBool keyboard_right = new voidModBool(d6.noFunc);
         public static voidModBool keyboard_esc = new voidModBool(d6.noFunc);
         public static voidModBool keyboard_enter = new voidModBool(d6.noFunc);
+        public static voidModBool keyboard_ctrl = new voidModBool(d6.noFunc);
 
         public static voidModBool mouse_click = new voidModBool(d6.noFunc);
+        public static voidModBool mouse_clickdroit = new voidModBool(d6.noFunc);
+        public static bool activateMouseMove = true; //recentre la souris (mouseMove)
 
         #endregion
 
@@ -880,6 +883,18 @@ namespace Griffon
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Decharge les scenes et la scene 2D a la fermeture du jeu.
+        /// </summary>
+        public static void QuitClean()
+        {
+            foreach (SceneGraph sg in SceneGraphSet)
+            {
+                sg.Unload(true);
+            }
+            Unload2DScene();
         }
 
         #endregion
@@ -1514,6 +1529,23 @@ namespace Griffon
                     keyboard_esc(false);
                 }
 
+                if (keyState.IsKeyDown(Keys.LeftControl) && keyOldState.IsKeyUp(Keys.LeftControl))
+                {
+                    keyboard_ctrl(true);
+                }
+                else if (keyOldState.IsKeyDown(Keys.LeftControl) && keyState.IsKeyUp(Keys.LeftControl))
+                {
+                    keyboard_ctrl(false);
+                }
+                if (keyState.IsKeyDown(Keys.RightControl) && keyOldState.IsKeyUp(Keys.RightControl))
+                {
+                    keyboard_ctrl(true);
+                }
+                else if (keyOldState.IsKeyDown(Keys.RightControl) && keyState.IsKeyUp(Keys.RightControl))
+                {
+                    keyboard_ctrl(false);
+                }
+
                 keyOldState = keyState;
             }
             #endregion
@@ -1526,10 +1558,14 @@ namespace Griffon
                 {
                     mouse_click(true);
                 }
+                if (mouseState.RightButton == ButtonState.Pressed)
+                {
+                    mouse_clickdroit(true);
+                }
 
                 mouseMove.X = mouseState.X - GraphicsDevice.Viewport.Width / 2;
                 mouseMove.Y = mouseState.Y - GraphicsDevice.Viewport.Height / 2;
-                Mouse.SetPosition(GraphicsDevice.Viewport.Width / 2, GraphicsDevice.Viewport.Height / 2);
+                if (activateMouseMove) Mouse.SetPosition(GraphicsDevice.Viewport.Width / 2, GraphicsDevice.Viewport.Height / 2);
                 mouseOldState = mouseState;
             }
 

@@ -204,6 +204,8 @@ namespace Griffon {
         public ShaderMode shaderMode = ShaderMode.Basic;
         public float alphaIntensity = 1.0f;
         public Vector3 forceGlowColor = Vector3.Zero;
+        public Vector3 light1Color = Vector3.Zero;
+        public Vector3 light2Color = Vector3.Zero;
         public int alphaPriority = 100;
         public string shaderTechnique = "Technique1";
      
@@ -1080,6 +1082,10 @@ namespace Griffon {
             PlayAnimation(animation, loop, blendMiliseconds);
         }
 
+        public void PlayAnimation(Animation animation, bool loop) {
+            PlayAnimation(animation, loop, 0);
+        }
+
         public void PlayAnimation(Animation animation, bool loop, int blendMiliseconds) {
             if (this.shaderMode != ShaderMode.Skinned)
                 return;
@@ -1321,6 +1327,9 @@ namespace Griffon {
             else
                 this.mountAvatar = false;
             mountCible.mountList.Add(this);
+        }
+        public void Mount(SceneObjet3D cible, int boneIndex) {
+            Mount(cible, boneIndex, Vector3.Zero, Vector3.Zero);
         }
         public void Mount(SceneObjet3D cible, Vector3 TranslationOffset, Vector3 RotationOffset) {
             if (isMounted)
@@ -2124,6 +2133,8 @@ namespace Griffon {
                         effect.Parameters["oldEyePosition"].SetValue(oldCamPosition);
                         effect.Parameters["AlphaAdd"].SetValue(alphaAdd);
                         effect.Parameters["AlphaIntensity"].SetValue(alphaIntensity);
+                        effect.Parameters["light1Color"].SetValue(light1Color);
+                        effect.Parameters["light2Color"].SetValue(light2Color);
                         effect.CurrentTechnique = effect.Techniques[this.shaderTechnique];
                     }
                 }
@@ -2168,6 +2179,8 @@ namespace Griffon {
                         effect.Parameters["eyePosition"].SetValue(camera.position);
                         effect.Parameters["AlphaAdd"].SetValue(alphaAdd);
                         effect.Parameters["AlphaIntensity"].SetValue(alphaIntensity);
+                        effect.Parameters["light1Color"].SetValue(light1Color);
+                        effect.Parameters["light2Color"].SetValue(light2Color);
 
                         effect.CurrentTechnique = effect.Techniques["Technique1SimpleShadow"];
                     }

@@ -33,8 +33,8 @@ namespace Griffon
         {
             animData = scene.Content.Load<AnimationData>(animDataPath);
             inverseBindPose = scene.Content.Load<List<Matrix>>(bindposeDataPath);
-            nortetix.objID++;
-            ID = nortetix.objID;
+            d6.objID++;
+            ID = d6.objID;
             path = animDataPath;
             scene.cleanSet.Add(this);
         }
@@ -42,8 +42,8 @@ namespace Griffon
         {
             animData = content.Load<AnimationData>(animDataPath);
             inverseBindPose = scene.Content.Load<List<Matrix>>(bindposeDataPath);
-            nortetix.objID++;
-            ID = nortetix.objID;
+            d6.objID++;
+            ID = d6.objID;
             path = animDataPath;
             scene.cleanSet.Add(this);
         }

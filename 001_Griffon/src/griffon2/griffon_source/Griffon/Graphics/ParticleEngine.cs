@@ -109,7 +109,7 @@ namespace Griffon
 
             // On set le mode
             Microsoft.Xna.Framework.Graphics.EffectParameterCollection effect = particleEffect.Parameters;
-            if (glowMode == Griffon.GlowMode.glowAlpha)
+            if (glowMode == Griffon.GlowMode.partialGlow)
             particleEffect.CurrentTechnique = particleEffect.Techniques["Particles"];
             if (glowMode == Griffon.GlowMode.noGlow)
                 particleEffect.CurrentTechnique = particleEffect.Techniques["NoGlow"];
