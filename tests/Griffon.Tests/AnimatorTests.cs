@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using Griffon;
+using GriffonPipelineObjects;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using Xunit;
+
+public class AnimatorTests
+{
+    // assets handed out by name, as the content pipeline would load them
+    class Assets : ContentManager
+    {
+        public Dictionary<string, object> set = new Dictionary<string, object>();
+        public Assets() : base(d6.ServiceProvider, "Content") { }
+        public override T Load<T>(string assetName) { return (T)set[assetName]; }
+    }
+
+    static readonly Matrix[] bindPose = { Matrix.Identity, Matrix.CreateTranslation(0, 100, 0), Matrix.CreateTranslation(0, 70, 0) };
+
+    // one key per bone and frame at 60 fps, Spine1 placed by spine(frame)
+    static AnimationData Clip(int frames, Func<int, Matrix> spine)
+    {
+        AnimationData clip = new AnimationData { BoneCount = 3, Duration = TimeSpan.FromTicks(frames * 166667L), Keyframes = new List<Keyframe>() };
+        for (int f = 0; f <= frames; f++)
+            for (int b = 0; b < 3; b++)
+                clip.Keyframes.Add(new Keyframe { Bone = b, Time = TimeSpan.FromTicks(f * 166667L), Transform = b == 1 ? spine(f) : bindPose[b] });
+        return clip;
+    }
+
+    [Fact]
+    public void AnimatorBlendsLoopsAndFiresCallbacks() => Ui.Run(() =>
+    {
+        SceneGraph scene = Ui.Scene();
+        Assets assets = new Assets();
+        scene.Content = assets;
+        assets.set["Models/Body_bindpose"] = new List<Matrix> { Matrix.Identity, Matrix.CreateTranslation(0, -100, 0), Matrix.CreateTranslation(0, -70, 0) };
+        assets.set["Models/idle"] = Clip(30, f => bindPose[1]);
+        assets.set["Models/lean"] = Clip(60, f => Matrix.CreateTranslation(20 + f, 100, 0));   // Head at x 20 + frame
+        SkinningData skeleton = new SkinningData
+        {
+            BindPose = new List<Matrix>(bindPose),
+            InverseBindPose = new List<Matrix> { Matrix.Identity, Matrix.CreateTranslation(0, -100, 0), Matrix.CreateTranslation(0, -170, 0) },
+            SkeletonHierarchy = new List<int> { -1, 0, 1 },
+            BoneIndices = new Dictionary<string, int> { { "Root", 0 }, { "Spine1", 1 }, { "Head", 2 } },
+            AnimationClips = new Dictionary<string, AnimationData>(),
+        };
+        SceneObjet3D body = new SceneObjet3D { scenegraph = scene, shaderMode = ShaderMode.Skinned };
+        body.Modele3D = new Model(d6.GraphicsDevice, new List<ModelBone>(), new List<ModelMesh>()) { Tag = skeleton };
+        body.LoadAnim();
+        Animation idle = new Animation("Models/idle", "Models/Body_bindpose", scene, assets);
+        Animation lean = new Animation("Models/lean", "Models/Body_bindpose", scene, assets);
+        int steps = 0, ended = 0;
+        lean.callbackSet.Add(new AnimationCallback(30, () => steps++));
+        lean.endCallback = () => ended++;
+        int head = body.GetBoneIndex("Head");
+        Vector3 Head() => body.GetBonePosition(head) - new Vector3(1000, 0, 0);
+
+        body.SetPosition(1000, 0, 0);
+        body.InitAnimation(idle);
+        Ui.Frames(1);
+        Assert.True(Vector3.Distance(new Vector3(0, 170, 0), Head()) < 1e-3f, "idle " + Head());
+
+        body.PlayAnimation(lean, true, 200, 2f);   // twice as fast: 100 ms of blend, 2 clip frames a frame
+        Ui.Frames(3);
+        Assert.True(Vector3.Distance(new Vector3(10, 170, 0), Head()) < 1e-2f, "half blended " + Head());
+        Ui.Frames(3);
+        Assert.True(Vector3.Distance(new Vector3(20, 170, 0), Head()) < 1e-3f, "blended " + Head());
+        Ui.Frames(14);
+        Assert.True(Vector3.Distance(new Vector3(48, 170, 0), Head()) < 1e-3f, "clip frame 28 " + Head());
+        Assert.Equal(0, steps);
+        Ui.Frames(1);
+        Assert.Equal(1, steps);
+        Ui.Frames(15);  // the clip's end: back to its start
+        Assert.True(Vector3.Distance(new Vector3(20, 170, 0), Head()) < 1e-3f, "looped " + Head());
+        Assert.Equal(1, steps);
+        Ui.Frames(15);
+        Assert.Equal(2, steps);
+
+        body.PlayAnimation(idle, true);
+        Assert.Equal(1, ended);
+        Ui.Frames(1);
+        Assert.True(Vector3.Distance(new Vector3(0, 170, 0), Head()) < 1e-3f, "back to idle " + Head());
+    });
+}
