@@ -91,4 +91,16 @@ static class Ui
         ModelMesh mesh = new ModelMesh(d6.GraphicsDevice, new List<ModelMeshPart> { part }) { ParentBone = bone };
         return new Model(d6.GraphicsDevice, new List<ModelBone> { bone }, new List<ModelMesh> { mesh });
     }
+
+    // a new game, the last one disposed first (left to the finalizer, its render targets would wait for this thread while
+    // the new game waits for the finalizers in GameStart and Map.StartLoad: a deadlock), its views dropped; that Dispose
+    // also shuts the process's OpenAL down for good, so the games of the tests play no sound
+    public static T NewGame<T>() where T : Game, new()
+    {
+        d6.game?.Dispose();
+        d6.SceneViewSet.Clear();
+        d6.noSound = true;
+        Reset();
+        return new T();
+    }
 }
