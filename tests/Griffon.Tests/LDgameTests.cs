@@ -126,12 +126,10 @@ public class LDgameTests
         ldgame.ChangeMap(ldgame.mainscene, new Map_6(), 1);    // as Map_5's bed does
         Until<Map_6>(game);
         SceneObjet3D world = ldgame.mainscene.Set3D.Single(o => o.modele == "Maps/worldchute");
-        float y = world.position.Y;
-        Ui.Frames(30);
-        game.RunOneFrame(); Shot("/tmp/ldgametests/t6a.png");
-        Ui.Frames(30);
-        game.RunOneFrame(); Shot("/tmp/ldgametests/t6b.png");
-        Assert.InRange(world.position.Y, 1f, y - 1000);
+        Assert.InRange(world.position.Y, 1000f, 14000f);       // falling, faded in and drawn
+        Color[] shot = new Color[d6.MainRenderTarget.Width * d6.MainRenderTarget.Height];
+        d6.MainRenderTarget.GetData(shot);
+        Assert.True(shot.Count(c => c.R + c.G + c.B > 0) > shot.Length / 2);
         for (int i = 0; i < 200 && world.position.Y > 1; i++)
             Ui.Frames(1);
         Assert.Equal(1f, world.position.Y);
@@ -140,12 +138,6 @@ public class LDgameTests
             Ui.Frames(1);
         Assert.True(TitleUp());
     });
-
-    static void Shot(string f)
-    {
-        Microsoft.Xna.Framework.Graphics.RenderTarget2D t = d6.MainRenderTarget;
-        using (System.IO.FileStream s = System.IO.File.Create(f)) t.SaveAsPng(s, t.Width, t.Height);
-    }
 
     [Fact]
     public void PeopleWanderInTheRooms() => Ui.Run(() =>

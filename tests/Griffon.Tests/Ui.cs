@@ -31,6 +31,8 @@ static class Ui
         fault?.Throw();
     }
 
+    static Host host;   // kept alive: its finalizer would shut SDL down under a running game
+
     class Host : Game
     {
         public Host() { new GraphicsDeviceManager(this); }
@@ -54,7 +56,7 @@ static class Ui
     {
         if (d6.GraphicsDevice == null)
         {
-            Host host = new Host();
+            host = new Host();
             host.RunOneFrame();
             d6.GraphicsDevice = host.GraphicsDevice;
             d6.ServiceProvider = host.Services;
