@@ -107,7 +107,7 @@ namespace GriffonContent
             Write.Model("Maps/worldchute", "Static", false, new Mesh("monde").Box(V(-1500, 0, -1500), V(1500, 800, 1500)));
 
             Write.Model("Models/Body4", "Skinned", true, Corps(25));
-            Write.Model("Models/Body", "Skinned", true, Corps(30));
+            Write.Model("Models/Body", "Skinned", true, Corps(25));
             Write.Model("Models/Body_female", "Skinned", true, Corps(22));
             Write.Anim("Models/Body_pose", 60, 0);
             Write.Anim("Models/Body_pose2", 60, 0);
