@@ -96,12 +96,9 @@ namespace Griffon
     // Preset avatar animation; the stand-in GamerServices holds no preset data, so it keeps the rest pose
     internal class AvatarBaseAnime : AvatarAnime
     {
-        internal AvatarAnimationPreset preset;
-
         public AvatarBaseAnime(AvatarAnimationPreset preset)
             : base(TimeSpan.Zero, null, preset.ToString())
         {
-            this.preset = preset;
         }
 
         public override bool isCustom { get { return false; } }
