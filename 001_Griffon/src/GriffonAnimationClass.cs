@@ -369,24 +369,24 @@ namespace Griffon
             }
         }
 
-        internal void UpdateLinearAnimation(TimeSpan time, TimeSpan timeCurrent, List<Keyframe> keyframeList, ref int keyframeNum, ref Matrix[] transforms)
+        internal void UpdateLinearAnimation(TimeSpan time, ref TimeSpan timeCurrent, Animation clip, ref int keyframeNum, ref Matrix[] transforms)
         {
+            List<Keyframe> keyframeList = clip.keyframes;
             timeCurrent += time;
-            if (timeCurrent >= currentAnimation.length)
+            if (timeCurrent >= clip.length)
             {
                 if (loop)
                 {
-                    timeCurrent -= currentAnimation.length;
-                    currentTime = timeCurrent;
+                    timeCurrent -= clip.length;
                     keyframeNum = 0;
-                    foreach (AnimationCallback anim in currentAnimation.callbackSet)
+                    foreach (AnimationCallback anim in clip.callbackSet)
                     {
                         if (!anim.done)
                             anim.Callback();
                         anim.done = false;
                     }
                 }
-                else timeCurrent = currentAnimation.length;
+                else timeCurrent = clip.length;
             }
 
             // transform to new
@@ -410,8 +410,7 @@ namespace Griffon
             switch (animState)
             {
                 case AnimationState.PlayLinear:
-                    UpdateLinearAnimation(time, currentTime, currentAnimation.keyframes, ref currentKeyNum, ref boneTransforms);
-                    currentTime += time;
+                    UpdateLinearAnimation(time, ref currentTime, currentAnimation, ref currentKeyNum, ref boneTransforms);
 
                     if (currentAnimation.callbackSet.Count > 0)
                     {
@@ -451,19 +450,19 @@ namespace Griffon
 
                     else if (blendMode == BlendMode.ProgessiveFrom)
                     {
-                        UpdateLinearAnimation(time, currentTime, currentAnimation.keyframes, ref currentKeyNum, ref oldBoneTransforms);
+                        UpdateLinearAnimation(time, ref currentTime, currentAnimation, ref currentKeyNum, ref oldBoneTransforms);
                         BlendTransformsProgressiveFrom(oldBoneTransforms);
                     }
 
                     else if (blendMode == BlendMode.ProgessiveTo)
                     {
-                        UpdateLinearAnimation(time, targetTime, targetAnimation.keyframes, ref targetKeyNum, ref targetBoneTransforms);
+                        UpdateLinearAnimation(time, ref targetTime, targetAnimation, ref targetKeyNum, ref targetBoneTransforms);
                         BlendTransformsProgressiveTo(targetBoneTransforms);
                     }
 
                     else if (blendMode == BlendMode.Instant)
                     {
-                        boneTransforms = targetBoneTransforms;
+                        targetBoneTransforms.CopyTo(boneTransforms, 0);
                         blend = 2f; // purposefully because we want to hit the condition so we dont have to duplicate code
                     }
 

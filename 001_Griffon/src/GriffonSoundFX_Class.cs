@@ -81,9 +81,9 @@ namespace Griffon
         public float volume = 1.0f;
         protected SoundFX(string soundPath, SceneGraph scene, ContentManager content)
         {
+            Son = content.Load<SoundEffect>(soundPath);
             SoundFXSet.Add(soundPath, this);
             scene.cleanSet.Add(this);
-            Son = content.Load<SoundEffect>(soundPath);
             InstanceList = new List<SoundEffectInstance>();
             Instance3DList = new List<SoundEffectInstance>();
             this.path = soundPath;
@@ -156,6 +156,7 @@ namespace Griffon
                 SoundEffectInstance sfx = InstanceList[i];
                 if (!sfx.IsDisposed && sfx.State != SoundState.Stopped) sfx.Stop();
                 InstanceList.Remove(sfx);
+                sfx.Dispose();
                 count1--;
                 i--;
                 d6SoundCount--;
@@ -169,6 +170,7 @@ namespace Griffon
                 SoundEffectInstance sfx = Instance3DList[i];
                 if (!sfx.IsDisposed && sfx.State != SoundState.Stopped) sfx.Stop();
                 Instance3DList.Remove(sfx);
+                sfx.Dispose();
                 count1--;
                 i--;
                 d6SoundCount--;

@@ -767,6 +767,8 @@ namespace Griffon
             bloomQuantity = intensity;
             SetGaussianEffectParameters(1f / PostResX, 0, ref sampleWeightsX, ref sampleOffsetsX);
             SetGaussianEffectParameters(0, 1f / PostResY, ref sampleWeightsY, ref sampleOffsetsY);
+            BlurEffectX.Parameters["SampleWeights"].SetValue(sampleWeightsX);
+            BlurEffectY.Parameters["SampleWeights"].SetValue(sampleWeightsY);
 
         }
 

@@ -89,7 +89,7 @@ namespace GriffonContent
         static void LDgame()
         {
             Write.Picture("UIs/start", 320, 180, 0x304818FF, 0x182408FF, "LDGAME|PRESS ENTER");
-            foreach (string n in "comp1 comp1_chat comp1_game comp2 comp2_chat comp2_game comp3_chat comp3_game comp4 comp4_chat comp4_game comp5 comp5_chat comp5_game".Split(' '))
+            foreach (string n in "comp1 comp1_chat comp1_game comp2 comp2_chat comp2_game comp3 comp3_chat comp3_game comp4 comp4_chat comp4_game comp5 comp5_chat comp5_game".Split(' '))
                 Write.Picture("Textures/" + n, 160, 90, n.EndsWith("chat") ? 0x208040FFu : n.EndsWith("game") ? 0x802020FFu : 0x203080FFu, 0x000000FF, n.ToUpper().Replace('_', ' '));
             Write.Sound("Sons/step");
 

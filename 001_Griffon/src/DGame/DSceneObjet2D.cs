@@ -480,7 +480,7 @@ namespace Griffon
         /// <param name="vitesse">Vitesse à atteindre</param>
         public void Moveto(Vector2 cible, float vitesse)
         {
-            if (Vector2.Distance(cible, position) < 0.01f) { return; }
+            if (Vector2.Distance(cible, position) < 0.01f) { moveToOn = false; return; }
             if (vitesse == 0)
             {
                 moveToOn = false;
@@ -560,8 +560,8 @@ namespace Griffon
             UpdateVelocity();
             UpdateFadeAlpha();
 
-            positionX = (float)Math.Ceiling(positionX);
-            positionY = (float)Math.Ceiling(positionY);
+            rectangle.X = (int)Math.Ceiling(positionX);
+            rectangle.Y = (int)Math.Ceiling(positionY);
         }
         internal void UpdateVelocity()
         {
@@ -592,7 +592,7 @@ namespace Griffon
 
             if (velocityForward != Vector2.Zero)
             {
-                Vector2 diff = new Vector2((float)Math.Cos(rotationRad), (float)Math.Sin(rotationRad) * d6.updateTime);
+                Vector2 diff = Vector2.Transform(velocityForward * d6.updateTime, Matrix.CreateRotationZ(rotationRad));
                 SetPositionMove(d6Position.X + diff.X, d6Position.Y + diff.Y);
             }
 

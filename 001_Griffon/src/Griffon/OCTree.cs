@@ -255,11 +255,12 @@ namespace Griffon
 
             leaves.Clear();
             GatherLeaves(root, sphere.Center, radius + gap * 2);
+            HashSet<(int, int, int)> reported = new HashSet<(int, int, int)>();     // a triangle crossing several leaves is in each of them
             foreach (OCTreeNode node in leaves)
                 for (int t = 0; t < node.Planes.Length; t++)
                 {
                     float distance;
-                    if (Touch(node, t, sphere.Center, radius + gap * 2, out contact, out distance))
+                    if (Touch(node, t, sphere.Center, radius + gap * 2, out contact, out distance) && reported.Add((node.Indices[t * 3], node.Indices[t * 3 + 1], node.Indices[t * 3 + 2])))
                         colliders.Add(contact);
                 }
         }

@@ -95,14 +95,14 @@ namespace Griffon
             foreach(Camera3D cam in camLinkList)
             {
                 cam.camLink = null;
-                linked = false;
+                cam.linked = false;
             }
             camLinkList.Clear();
             camLinkList.TrimExcess();
-            camLinkList = null;
 
             cibleObjet3D = null;
             modeLock = false;
+            camLinkList = null;
 
             DeleteRefs();
         }
@@ -121,7 +121,7 @@ namespace Griffon
             foreach (Camera3D cam in camLinkList)
             {
                 cam.camLink = null;
-                linked = false;
+                cam.linked = false;
             }
             camLinkList.Clear();
             camLinkList.TrimExcess();
@@ -586,6 +586,7 @@ namespace Griffon
             }
             if (collideList.Count > 0)
             {
+                float nearest = orbitDistance.Z + cameraSize;
                 foreach (SceneObjet3D obj in collideList)
                 {
                                       
@@ -599,8 +600,9 @@ namespace Griffon
                     if (wallInterect.IntersectionPoint != Vector3.Zero)
                     {
                         interectDistance = (wallInterect.IntersectionPoint - cible).Length();
-                        if(interectDistance < orbitDistance.Z + cameraSize)
+                        if(interectDistance < nearest)
                         {
+                            nearest = interectDistance;
                             collisionOrbitDistance = orbitDistance;
                             collisionOrbitDistance.Z = interectDistance - cameraSize;
                             orbit = Vector3.Transform(collisionOrbitDistance, rotationMatrix);

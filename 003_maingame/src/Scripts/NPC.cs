@@ -359,6 +359,7 @@ namespace LD26
 					RotateYto(GetAngleYto(xgame.heros.position),1000);
 					memStatut = statut;
 					SetStatut(IAstatut.Look);
+					return;
 				}
 				
 				timeron(3000);
@@ -445,7 +446,7 @@ namespace LD26
 			{
 				newPointNumber = pointNumber + 1;
 				if(newPointNumber > pathCurrent.waypointList.Count)
-					if(pathLoop)		// PathLoop
+					if(pathLoop || pathCurrent.waypointList.Count == 1)		// PathLoop
 						newPointNumber = 1;
 					else
 					{					// PathReverse
@@ -536,7 +537,7 @@ namespace LD26
 		public virtual bool VisionOcclusionCheck()
 		{
 			// Test de vue si pas d'obstructions -------
-			Vector3 destination = xgame.heros.GetBonePosition(GetBoneIndex("Head"));
+			Vector3 destination = xgame.heros.GetBonePosition(xgame.heros.GetBoneIndex("Head"));
 			Vector3 origine = GetBonePosition(GetBoneIndex("Head"));
 			
 			Vector3 normalToOther = Vector3.Normalize(destination - origine);

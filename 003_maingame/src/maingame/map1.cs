@@ -373,6 +373,9 @@ namespace LD26
 
             scene.Unload(false);
             d6.Unload2DScene();
+            new MainMenu();
+            d6.pauseBloom = false;
+            Fadetoblack.FadeAlpha(350, 0);
 
 
             d6.echo(System.GC.MaxGeneration.ToString() + " " + System.GC.GetTotalMemory(true).ToString());
@@ -518,7 +521,7 @@ namespace LD26
                 MediaPlayer.Volume = 0.4f;
                 MediaPlayer.Stop();
                 MediaPlayer.IsRepeating = true;
-                Song song1 = ContentStatic.Load<Song>("Musiques/" + musicName);
+                Song song1 = MusicContent.Load<Song>("Musiques/" + musicName);
   
                 MediaPlayer.Play(song1);
             }

@@ -790,7 +790,7 @@ namespace Griffon {
 
 
         public void Moveto(Vector3 cible, float vitesse, CallbackContainer callback) {
-            if (vitesse == 0) {
+            if (vitesse == 0 || cible == this.position) {
                 callback.voidCallback();
             }
             Moveto(cible, vitesse);
@@ -798,7 +798,7 @@ namespace Griffon {
         }
         public void Moveto(Vector3 cible, float vitesse) {
             movetoCallback = null;
-            if (vitesse == 0) {
+            if (vitesse == 0 || cible == this.position) {
                 moveToOn = false;
                 return;
             }
@@ -1000,6 +1000,8 @@ namespace Griffon {
         public void SetAvatar(AvatarDescription avatardescription) {
             if (!d6.XBOX)
                 return;
+            UnloadAvatar();
+            this.avatarAnimations.Clear();
             //load la classe des animations
             if (avatardescription != null)
                 this.avatarDescription = avatardescription;
@@ -1840,7 +1842,7 @@ namespace Griffon {
                         {
                             if ((!scene.eventBoxON && this.worldSphere.Intersects(scene.boundSphere)) || this.worldSphere.Intersects(scene.boundBox))
                                 scene.EventCallback(this);
-                            break;
+                            continue;
                         }
                         if (scene.octON && this.boundSphere.Intersects(scene.boundBox)) {
                             collideInterieurList.Add(scene);

@@ -256,6 +256,7 @@ namespace LDgame
             //LockSystem
             float minDist = 0;
             bool first = false;
+            LockCible = null;
             foreach (NPC a in ldgame.moblist)
             {
                 if (a.distanceFromHero < 5000f && !a.isDead)
@@ -474,13 +475,13 @@ namespace LDgame
         public void pressestickdroitY(float val)
         {
             ldgame.camera.RotateXto(ldgame.camera.rotationX, System.TimeSpan.Zero);
-            if (ldgame.camera.rotationX >= 50)
+            if (ldgame.camera.rotationX > 50)
             {
                 ldgame.camera.velocityAngular.X = 0;
                 ldgame.camera.rotationX = 50;
                 return;
             }
-            if (ldgame.camera.rotationX <= -70)
+            if (ldgame.camera.rotationX < -70)
             {
                 ldgame.camera.velocityAngular.X = 0;
                 ldgame.camera.rotationX = -70;

@@ -248,7 +248,7 @@ namespace LDgame
             };
             ldgame.ecran = ecran;
             ecrans = new Microsoft.Xna.Framework.Graphics.Texture2D[3];
-            ecrans[0] = scene.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>("Textures/comp2");
+            ecrans[0] = scene.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>("Textures/comp3");
             ecrans[1] = scene.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>("Textures/comp3_chat");
             ecrans[2] = scene.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>("Textures/comp3_game");
             ldgame.ecran.manualtexture = ecrans[0];

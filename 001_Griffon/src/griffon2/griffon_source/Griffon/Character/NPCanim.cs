@@ -41,7 +41,7 @@ namespace Griffon
         public Animation(string animDataPath, string bindposeDataPath, SceneGraph scene, ContentManager content)
         {
             animData = content.Load<AnimationData>(animDataPath);
-            inverseBindPose = scene.Content.Load<List<Matrix>>(bindposeDataPath);
+            inverseBindPose = content.Load<List<Matrix>>(bindposeDataPath);
             d6.objID++;
             ID = d6.objID;
             path = animDataPath;

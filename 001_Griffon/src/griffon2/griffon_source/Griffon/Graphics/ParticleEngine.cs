@@ -79,7 +79,7 @@ namespace Griffon
         public float alphaAdd
         {
             get { return d6AlphaAdd; }
-            set { d6AlphaAdd = value; particleEffect.Parameters["GlowAlpha"].SetValue(value); }
+            set { d6AlphaAdd = value; particleEffect.Parameters["AlphaAdd"].SetValue(value); }
         }
 
         public float glowAlpha
@@ -92,7 +92,7 @@ namespace Griffon
         public float alphaIntensity
         {
             get { return d6AlphaIntensity; }
-            set { d6AlphaIntensity = value; particleEffect.Parameters["GlowAlpha"].SetValue(value); }
+            set { d6AlphaIntensity = value; particleEffect.Parameters["AlphaIntensity"].SetValue(value); }
         }
 
         public ParticleConfig(Microsoft.Xna.Framework.Content.ContentManager Content)

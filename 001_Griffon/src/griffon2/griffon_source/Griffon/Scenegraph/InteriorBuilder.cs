@@ -15,10 +15,11 @@ namespace Griffon
     {
 
         internal Model collisionModele;
+        internal string collisionModeleNom;
         public string ModeleColNom
         {
-            get { return collisionModele.ToString(); }
-            set { collisionModele = Content.Load<Model>(value); SetColModel(collisionModele); }
+            get { return collisionModeleNom; }
+            set { collisionModele = Content.Load<Model>(value); collisionModeleNom = value; SetColModel(collisionModele); }
         }
 
         public Interieur()
