@@ -29,8 +29,8 @@ public class AnimatorTests
         return clip;
     }
 
-    [Fact]
-    public void AnimatorBlendsLoopsAndFiresCallbacks() => Ui.Run(() =>
+    // a skinned body at x 1000 with its idle (Spine1 still) and lean clips
+    static SceneObjet3D Body(out Animation idle, out Animation lean)
     {
         SceneGraph scene = Ui.Scene();
         Assets assets = new Assets();
@@ -49,15 +49,23 @@ public class AnimatorTests
         SceneObjet3D body = new SceneObjet3D { scenegraph = scene, shaderMode = ShaderMode.Skinned };
         body.Modele3D = new Model(d6.GraphicsDevice, new List<ModelBone>(), new List<ModelMesh>()) { Tag = skeleton };
         body.LoadAnim();
-        Animation idle = new Animation("Models/idle", "Models/Body_bindpose", scene, assets);
-        Animation lean = new Animation("Models/lean", "Models/Body_bindpose", scene, assets);
+        idle = new Animation("Models/idle", "Models/Body_bindpose", scene, assets);
+        lean = new Animation("Models/lean", "Models/Body_bindpose", scene, assets);
+        body.SetPosition(1000, 0, 0);
+        return body;
+    }
+
+    [Fact]
+    public void AnimatorBlendsLoopsAndFiresCallbacks() => Ui.Run(() =>
+    {
+        Animation idle, lean;
+        SceneObjet3D body = Body(out idle, out lean);
         int steps = 0, ended = 0;
         lean.callbackSet.Add(new AnimationCallback(30, () => steps++));
         lean.endCallback = () => ended++;
         int head = body.GetBoneIndex("Head");
         Vector3 Head() => body.GetBonePosition(head) - new Vector3(1000, 0, 0);
 
-        body.SetPosition(1000, 0, 0);
         body.InitAnimation(idle);
         Ui.Frames(1);
         Assert.True(Vector3.Distance(new Vector3(0, 170, 0), Head()) < 1e-3f, "idle " + Head());
@@ -75,12 +83,36 @@ public class AnimatorTests
         Ui.Frames(15);  // the clip's end: back to its start
         Assert.True(Vector3.Distance(new Vector3(20, 170, 0), Head()) < 1e-3f, "looped " + Head());
         Assert.Equal(1, steps);
-        Ui.Frames(15);
+        Ui.Frames(5);
+        Assert.True(Vector3.Distance(new Vector3(30, 170, 0), Head()) < 1e-3f, "clip frame 10 of the second loop " + Head());
+        Ui.Frames(10);
         Assert.Equal(2, steps);
 
         body.PlayAnimation(idle, true);
         Assert.Equal(1, ended);
         Ui.Frames(1);
         Assert.True(Vector3.Distance(new Vector3(0, 170, 0), Head()) < 1e-3f, "back to idle " + Head());
+    });
+
+    [Fact]
+    public void ProgressiveBlendsKeepTheirClipPlaying() => Ui.Run(() =>
+    {
+        Animation idle, lean;
+        SceneObjet3D body = Body(out idle, out lean);
+        int head = body.GetBoneIndex("Head");
+        Vector3 Head() => body.GetBonePosition(head) - new Vector3(1000, 0, 0);
+
+        body.InitAnimation(lean);
+        Ui.Frames(1);
+        body.SetBlendMode(BlendMode.ProgessiveFrom);    // lean goes on playing as it fades out
+        body.PlayAnimation(idle, true, 200, 2f);
+        Ui.Frames(3);
+        Assert.True(Vector3.Distance(new Vector3(13, 170, 0), Head()) < 1e-2f, "half of lean's frame 6 " + Head());
+        Ui.Frames(4);
+
+        body.SetBlendMode(BlendMode.ProgessiveTo);      // lean plays from its start as it fades in
+        body.PlayAnimation(lean, true, 200, 2f);
+        Ui.Frames(3);
+        Assert.True(Vector3.Distance(new Vector3(13, 170, 0), Head()) < 1e-2f, "half of lean's frame 6 " + Head());
     });
 }

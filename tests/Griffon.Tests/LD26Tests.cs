@@ -38,11 +38,16 @@ public class LD26Tests
     static GameBase Start()
     {
         GameBase game = Title();
+        Enter(game);
+        return game;
+    }
+
+    static void Enter(GameBase game)
+    {
         d6.keyboard_enter(true);
         Until(() => xgame.heros != null, 20, game.RunOneFrame);
         game.RunOneFrame();
         Until(() => !xgame.heros.noControl, 400);
-        return game;
     }
 
     // the hero set at (x, z) walks north (-Z, where he and the camera look) for a number of frames
@@ -67,6 +72,10 @@ public class LD26Tests
         for (int i = 0; i < 10; i++)    // updated and drawn on the title
             game.RunOneFrame();
         Assert.True(TitleUp());
+
+        d6.SetGaussianQuantity(4);      // a new bloom quantity reaches the blur
+        Assert.Equal(d6.sampleWeightsY, d6.BlurEffectY.Parameters["SampleWeights"].GetValueSingleArray());
+        d6.SetGaussianQuantity(2);
     });
 
     [Fact]
@@ -139,6 +148,34 @@ public class LD26Tests
         Assert.True(Until(() => Shown("UIs/missionfailed"), 300));
         Assert.Null(xgame.heros);
         Assert.True(Until(TitleUp, 300));
+    });
+
+    [Fact]
+    public void AGuardOnAOnePointPathWithoutLoopStaysOnIt() => Ui.Run(() =>
+    {
+        Start();
+        NPC guard = xgame.IAlist[0];
+        guard.pathCurrent.waypointList.RemoveRange(1, guard.pathCurrent.waypointList.Count - 1);
+        guard.pathLoop = false;         // as a path named _noloop
+        guard.pointNumber = 1;
+        guard.nextPoint = guard.pathCurrent.waypointList[0];
+        guard.position = guard.nextPoint.position;
+        Ui.Frames(5);
+        Assert.Equal(1, guard.pointNumber);
+        Assert.Same(guard.pathCurrent.waypointList[0], guard.nextPoint);
+    });
+
+    [Fact]
+    public void BackFromThePauseReturnsToTheTitleAndTheGameStartsAgain() => Ui.Run(() =>
+    {
+        GameBase game = Start();
+        xgame.heros.SetPause(true);     // a pad's Start (with d6.stringInfos), then its Back
+        d6.pad1_Back(true);
+        Assert.True(Until(TitleUp, 120));
+        Assert.True(Until(() => xgame.Fadetoblack.teinte.A == 0, 60));
+        Enter(game);
+        Assert.IsType<Map1>(xgame.mainscene.Map);
+        Assert.False(xgame.heros.noControl);
     });
 
     [Fact]

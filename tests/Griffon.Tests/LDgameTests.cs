@@ -174,6 +174,11 @@ public class LDgameTests
         Assert.False(ldgame.mainscene.pause);
         Ui.Frames(1);
         Assert.NotEqual(p, mob.position);
+
+        ldgame.camera.rotationX = 50;       // looking up to the limit, the right stick pulls down
+        d6.pad1_RightStickY(-0.5f);
+        Ui.Frames(5);
+        Assert.True(ldgame.camera.rotationX < 49, "looks down to " + ldgame.camera.rotationX);
     });
 
     [Fact]

@@ -374,7 +374,6 @@ namespace LD26
             scene.Unload(false);
             d6.Unload2DScene();
             new MainMenu();
-            d6.pauseBloom = false;
             Fadetoblack.FadeAlpha(350, 0);
 
 
