@@ -110,9 +110,13 @@ public class AnimatorTests
         Assert.True(Vector3.Distance(new Vector3(13, 170, 0), Head()) < 1e-2f, "half of lean's frame 6 " + Head());
         Ui.Frames(4);
 
-        body.SetBlendMode(BlendMode.ProgessiveTo);      // lean plays from its start as it fades in
+        body.SetBlendMode(BlendMode.Instant);           // straight to lean's start
         body.PlayAnimation(lean, true, 200, 2f);
-        Ui.Frames(3);
-        Assert.True(Vector3.Distance(new Vector3(13, 170, 0), Head()) < 1e-2f, "half of lean's frame 6 " + Head());
+        Ui.Frames(1);
+        Assert.True(Vector3.Distance(new Vector3(20, 170, 0), Head()) < 1e-3f, "lean's frame 0 " + Head());
+        body.SetBlendMode(BlendMode.ProgessiveTo);      // lean again from its start as it fades in, at half speed: a key every other frame
+        body.PlayAnimation(lean, true, 200, 0.5f);
+        Ui.Frames(11);
+        Assert.True(Vector3.Distance(new Vector3(20 + 5 * 11 / 24f, 170, 0), Head()) < 1e-2f, "11/24 of the way to lean's frame 5 " + Head());
     });
 }
