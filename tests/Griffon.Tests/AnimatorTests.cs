@@ -116,7 +116,7 @@ public class AnimatorTests
         Assert.True(Vector3.Distance(new Vector3(20, 170, 0), Head()) < 1e-3f, "lean's frame 0 " + Head());
         body.SetBlendMode(BlendMode.ProgessiveTo);      // lean again from its start as it fades in, at half speed: a key every other frame
         body.PlayAnimation(lean, true, 200, 0.5f);
-        Ui.Frames(11);
-        Assert.True(Vector3.Distance(new Vector3(20 + 5 * 11 / 24f, 170, 0), Head()) < 1e-2f, "11/24 of the way to lean's frame 5 " + Head());
+        Ui.Frames(10);
+        Assert.True(Vector3.Distance(new Vector3(20 + 4 * 10 / 24f, 170, 0), Head()) < 1e-2f, "10/24 of the way to lean's frame 4 " + Head());
     });
 }
