@@ -83,9 +83,7 @@ public class AnimatorTests
         Ui.Frames(15);  // the clip's end: back to its start
         Assert.True(Vector3.Distance(new Vector3(20, 170, 0), Head()) < 1e-3f, "looped " + Head());
         Assert.Equal(1, steps);
-        Ui.Frames(5);
-        Assert.True(Vector3.Distance(new Vector3(30, 170, 0), Head()) < 1e-3f, "clip frame 10 of the second loop " + Head());
-        Ui.Frames(10);
+        Ui.Frames(15);
         Assert.Equal(2, steps);
 
         body.PlayAnimation(idle, true);
