@@ -69,11 +69,8 @@ namespace Griffon
             boxOffSetmin = new Vector3(-cameraSize, -cameraSize, -cameraSize);
             boxOffSetmax = new Vector3(cameraSize, cameraSize, cameraSize);
 
-            ref Vector3 first = ref boxArray[0];
-            first = boxOffSetmin;
-
-            ref Vector3 secnd = ref boxArray[1];
-            secnd = boxOffSetmax;
+            boxArray[0] = boxOffSetmin;
+            boxArray[1] = boxOffSetmax;
 
             boundBox = BoundingBox.CreateFromPoints(boxArray);
 
