@@ -266,12 +266,12 @@ namespace Griffon
 
         internal Quaternion getLocalQuaternion(int boneIndex, AvatarRenderer renderer)
         {
-            Matrix q = GetBoneMatrix(boneIndex, renderer, Matrix.Identity);
-            Vector3 t;
-            Vector3 s;
-            Quaternion dQ;
-            q.Decompose(out t, out dQ, out s);
-            return dQ;
+            Matrix matrix = GetBoneMatrix(boneIndex, renderer, Matrix.Identity);
+            Vector3 scale;
+            Vector3 translation;
+            Quaternion rotation;
+            matrix.Decompose(out scale, out rotation, out translation);
+            return rotation;
         }
 
         private void BonesToWorldSpace(AvatarRenderer renderer, Matrix[] boneToUpdate, Matrix world)

@@ -747,8 +747,8 @@ namespace Griffon {
             if (vitesse == 0)
                 velocityTo = Vector3.Zero;
             else {
-                Single angle360 = MathHelper.ToRadians(angle);
-                Matrix matPrevisionnelle = Matrix.CreateFromYawPitchRoll(angle360, rotationRad.X, rotationRad.Z);
+                Single angleRad = MathHelper.ToRadians(angle);
+                Matrix matPrevisionnelle = Matrix.CreateFromYawPitchRoll(angleRad, rotationRad.X, rotationRad.Z);
                 Vector3 velo = new Vector3(0, 0, vitesse);
                 velocityTo = Vector3.Transform(velo, matPrevisionnelle);
             }
