@@ -54,9 +54,9 @@ namespace Griffon
             foreach (Microsoft.Xna.Framework.Graphics.ModelMesh modelMesh in this.Modele3D.Meshes)
             {
 
-                bool meshLoadCallBack = true;
-                if (meshLoadCallback != null) { meshLoadCallBack = meshLoadCallback(modelMesh); }
-                if (meshLoadCallBack && !modelMesh.Name.ToLower().Contains("noshow"))
+                bool showMesh = true;
+                if (meshLoadCallback != null) { showMesh = meshLoadCallback(modelMesh); }
+                if (showMesh && !modelMesh.Name.ToLower().Contains("noshow"))
                 {
                     if (this.shaderMode == ShaderMode.Basic)
                     {

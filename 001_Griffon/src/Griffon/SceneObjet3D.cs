@@ -376,8 +376,8 @@ namespace Griffon {
             base.DeleteRefs();
             int i = listSet.Count;
             for (int j = 0; j < i; i--, j--, j++) {
-                List<SceneObjet3D> lol = listSet[j];
-                RemovefromList(lol);
+                List<SceneObjet3D> list = listSet[j];
+                RemovefromList(list);
             }
             listSet.TrimExcess();
 
@@ -389,8 +389,8 @@ namespace Griffon {
 
             i = mountList.Count;
             for (int j = 0; j < i; i--, j--, j++) {
-                SceneObjet3D colS = mountList[j];
-                colS.Unmount();
+                SceneObjet3D mounted = mountList[j];
+                mounted.Unmount();
             }
 
             foreach (List<SceneObjet3D> zone in this.zoneList) {
@@ -505,8 +505,8 @@ namespace Griffon {
             Unmount();
             int i = mountList.Count;
             for (int j = 0; j < i; i--, j--, j++) {
-                SceneObjet3D colS = mountList[j];
-                colS.Unmount();
+                SceneObjet3D mounted = mountList[j];
+                mounted.Unmount();
             }
             mountList.Clear();
             mountList.TrimExcess();
@@ -1024,10 +1024,10 @@ namespace Griffon {
             foreach (ColSphere col in colSphereSet) {
                 col.boneIndex = GetBoneIndex((col.shapeNom));
                 if (col.boneIndex > 0) {
-                    Matrix matrical = this.scaleMatrix * Matrix.CreateFromYawPitchRoll(MathHelper.ToRadians(180), MathHelper.ToRadians(0), MathHelper.ToRadians(0));
-                    Matrix matrical2 = this.avatarAnimator.GetBoneMatrixBase(col.boneIndex, avatarRenderer, matrical);
+                    Matrix avatarWorld = this.scaleMatrix * Matrix.CreateFromYawPitchRoll(MathHelper.ToRadians(180), MathHelper.ToRadians(0), MathHelper.ToRadians(0));
+                    Matrix boneMatrix = this.avatarAnimator.GetBoneMatrixBase(col.boneIndex, avatarRenderer, avatarWorld);
 
-                    col.offset = (col.offset - matrical2.Translation) / 100;
+                    col.offset = (col.offset - boneMatrix.Translation) / 100;
                 }
             }
         }
@@ -1119,9 +1119,9 @@ namespace Griffon {
             transforms = new Matrix[modele.Bones.Count];
 
             foreach (ModelMesh mesh in modele.Meshes) {
-                bool show2 = true;
+                bool showMesh = true;
                 if (meshLoadCallback != null) {
-                    show2 = meshLoadCallback(mesh);
+                    showMesh = meshLoadCallback(mesh);
                 }
                 if (mesh.Name.ToLower().Contains("d6hit") || mesh.Name.ToLower().Contains("d6action") || mesh.Name.ToLower().Contains("d6char")) {
                     String nom = mesh.Name;
@@ -1183,9 +1183,9 @@ namespace Griffon {
                             col.boneIndex = GetBoneIndex((col.shapeNom));
                             if (col.boneIndex > 0) {
                                 /// Skinned mesh
-                                Matrix matrical = Matrix.Identity;
-                                Matrix matrical2 = animator.GetBoneMatrixBindPose(col.boneIndex, matrical);
-                                col.offset = col.offset - matrical2.Translation;
+                                Matrix world = Matrix.Identity;
+                                Matrix bindPose = animator.GetBoneMatrixBindPose(col.boneIndex, world);
+                                col.offset = col.offset - bindPose.Translation;
                             }
                         }
                     }
@@ -1241,7 +1241,7 @@ namespace Griffon {
                     boxOffSetmax = boundBox.Max;
                 }
                 else if (show) {
-                    if (show2 && !mesh.Name.ToLower().Contains("noshow")) {
+                    if (showMesh && !mesh.Name.ToLower().Contains("noshow")) {
                         if (this.shaderMode == ShaderMode.Basic) {
                             foreach (BasicEffect effect in mesh.Effects) {
                                 effect.EnableDefaultLighting();
@@ -1305,8 +1305,7 @@ namespace Griffon {
             else {
                 quat = mountCible.animator.GetLocalQuaternion(mountBoneIndex, Matrix.Identity);
             }
-            float test = MathHelper.ToDegrees(-(float)Math.Atan2(2 * (quat.X * quat.Y + quat.Z * quat.W), quat.X * quat.X - quat.Y * quat.Y - quat.Z * quat.Z + quat.W * quat.W)) + 180;
-            return test;
+            return MathHelper.ToDegrees(-(float)Math.Atan2(2 * (quat.X * quat.Y + quat.Z * quat.W), quat.X * quat.X - quat.Y * quat.Y - quat.Z * quat.Z + quat.W * quat.W)) + 180;
         }
         public void Mount(SceneObjet3D cible, int boneIndex, Vector3 TranslationOffset, Vector3 RotationOffset) {
             // skinned ou avatar requis
@@ -1771,10 +1770,10 @@ namespace Griffon {
                         zoneList.Clear();
                         //Add in new zones list
                         if (posMax != posMin) {
-                            for (float P1 = posMin.X; P1 <= posMax.X; P1++) {
-                                for (float P2 = posMin.Y; P2 <= posMax.Y; P2++) {
-                                    for (float P3 = posMin.Z; P3 <= posMax.Z; P3++) {
-                                        Vector3 correc = CorrectionGrid(new Vector3(P1, P2, P3));
+                            for (float x = posMin.X; x <= posMax.X; x++) {
+                                for (float y = posMin.Y; y <= posMax.Y; y++) {
+                                    for (float z = posMin.Z; z <= posMax.Z; z++) {
+                                        Vector3 correc = CorrectionGrid(new Vector3(x, y, z));
                                         zoneList.Add(scenegraph.sceneZoneDico[correc]);
                                         scenegraph.sceneZoneDico[correc].Add(this);
                                     }
