@@ -270,12 +270,12 @@ namespace Griffon
 
         internal Quaternion GetLocalQuaternion(int boneIndex, Matrix world)
         {
-            int l;
+            int parentBone;
             boneGetList[0] = boneTransforms[0] * world;
             for (int i = 1, m = boneGetList.Length; i < m; i++)
             {
-                l = skinData.SkeletonHierarchy[i];
-                boneGetList[i] = boneTransforms[i] * boneGetList[l];
+                parentBone = skinData.SkeletonHierarchy[i];
+                boneGetList[i] = boneTransforms[i] * boneGetList[parentBone];
             }
             Vector3 getScale;
             Vector3 getTranslation;

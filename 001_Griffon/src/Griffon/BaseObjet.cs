@@ -232,10 +232,10 @@ namespace Griffon
                 property.SetValue(this, val, null);
                 return true;
             }
-            FieldInfo field1 = GetType().GetField(field);
-            if (field1 != null)
+            FieldInfo fieldInfo = GetType().GetField(field);
+            if (fieldInfo != null)
             {
-                field1.SetValue(this, val);
+                fieldInfo.SetValue(this, val);
                 return true;
             }
             return false;
@@ -252,10 +252,10 @@ namespace Griffon
             {
                 return property.GetValue(this, null);
             }
-            FieldInfo field1 = GetType().GetField(field);
-            if (field1 != null)
+            FieldInfo fieldInfo = GetType().GetField(field);
+            if (fieldInfo != null)
             {
-                return field1.GetValue(this);
+                return fieldInfo.GetValue(this);
             }
             return false;
         }

@@ -23,29 +23,29 @@ namespace Griffon
                     d6SoundCount = 0;
                     foreach (SoundFX sfx in SoundFXSet.Values)
                     {
-                        int count1 = sfx.InstanceList.Count;
-                        for (int i = 0; i < count1; i++)
+                        int count = sfx.InstanceList.Count;
+                        for (int i = 0; i < count; i++)
                         {
                             SoundEffectInstance inst = sfx.InstanceList[i];
                             if (inst.State == SoundState.Stopped)
                             {
                                 sfx.InstanceList.Remove(inst);
                                 inst.Dispose();
-                                count1--;
+                                count--;
                                 i--;
                             }
                             else
                                 d6SoundCount++;
                         }
-                        count1 = sfx.Instance3DList.Count;
-                        for (int i = 0; i < count1; i++)
+                        count = sfx.Instance3DList.Count;
+                        for (int i = 0; i < count; i++)
                         {
                             SoundEffectInstance inst = sfx.Instance3DList[i];
                             if (inst.State == SoundState.Stopped)
                             {
                                 sfx.Instance3DList.Remove(inst);
                                 inst.Dispose();
-                                count1--;
+                                count--;
                                 i--;
                             }
                             else
@@ -150,28 +150,28 @@ namespace Griffon
         public void Delete()
         {
             SoundFXSet.Remove(path);
-            int count1 = InstanceList.Count;
-            for (int i = 0; i < count1; i++)
+            int count = InstanceList.Count;
+            for (int i = 0; i < count; i++)
             {
                 SoundEffectInstance sfx = InstanceList[i];
                 if (!sfx.IsDisposed && sfx.State != SoundState.Stopped) sfx.Stop();
                 InstanceList.Remove(sfx);
                 sfx.Dispose();
-                count1--;
+                count--;
                 i--;
                 d6SoundCount--;
             }
             InstanceList.Clear();
             InstanceList.TrimExcess();
             InstanceList = null;
-            count1 = Instance3DList.Count;
-            for (int i = 0; i < count1; i++)
+            count = Instance3DList.Count;
+            for (int i = 0; i < count; i++)
             {
                 SoundEffectInstance sfx = Instance3DList[i];
                 if (!sfx.IsDisposed && sfx.State != SoundState.Stopped) sfx.Stop();
                 Instance3DList.Remove(sfx);
                 sfx.Dispose();
-                count1--;
+                count--;
                 i--;
                 d6SoundCount--;
             }
