@@ -97,8 +97,7 @@ namespace Griffon
 
         public ParticleConfig(Microsoft.Xna.Framework.Content.ContentManager Content)
         {
-            Microsoft.Xna.Framework.Graphics.Effect c = Content.Load<Microsoft.Xna.Framework.Graphics.Effect>("Shaders/ParticleEffect");
-            particleEffect = c.Clone();
+            particleEffect = Content.Load<Microsoft.Xna.Framework.Graphics.Effect>("Shaders/ParticleEffect").Clone();
         }
         // Charge une instance de l'effet des particules.
         public void InitEffect()
@@ -108,7 +107,7 @@ namespace Griffon
             initialized = true;
 
             // On set le mode
-            Microsoft.Xna.Framework.Graphics.EffectParameterCollection effect = particleEffect.Parameters;
+            Microsoft.Xna.Framework.Graphics.EffectParameterCollection parameters = particleEffect.Parameters;
             if (glowMode == Griffon.GlowMode.partialGlow)
             particleEffect.CurrentTechnique = particleEffect.Techniques["Particles"];
             if (glowMode == Griffon.GlowMode.noGlow)
@@ -117,15 +116,15 @@ namespace Griffon
                 particleEffect.CurrentTechnique = particleEffect.Techniques["FullGlow"];
 
             // On met ces valeurs dans l'effect de la particule. pour lui dire quoi faire.
-            effect["Duration"].SetValue((float)Duration.TotalSeconds);
-            effect["DurationRandomness"].SetValue(DurationRandomness);
-            effect["Gravity"].SetValue(Gravity);
-            effect["EndVelocity"].SetValue(EndVelocity);
-            effect["MinColor"].SetValue(MinColor.ToVector4());
-            effect["MaxColor"].SetValue(MaxColor.ToVector4());
-            effect["RotateSpeed"].SetValue(new Vector2(MinRotateSpeed, MaxRotateSpeed));
-            effect["StartSize"].SetValue(new Vector2(MinStartSize, MaxStartSize));
-            effect["EndSize"].SetValue(new Vector2(MinEndSize, MaxEndSize));
+            parameters["Duration"].SetValue((float)Duration.TotalSeconds);
+            parameters["DurationRandomness"].SetValue(DurationRandomness);
+            parameters["Gravity"].SetValue(Gravity);
+            parameters["EndVelocity"].SetValue(EndVelocity);
+            parameters["MinColor"].SetValue(MinColor.ToVector4());
+            parameters["MaxColor"].SetValue(MaxColor.ToVector4());
+            parameters["RotateSpeed"].SetValue(new Vector2(MinRotateSpeed, MaxRotateSpeed));
+            parameters["StartSize"].SetValue(new Vector2(MinStartSize, MaxStartSize));
+            parameters["EndSize"].SetValue(new Vector2(MinEndSize, MaxEndSize));
         }
     } 
 }
