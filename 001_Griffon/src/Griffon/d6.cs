@@ -499,7 +499,7 @@ namespace Griffon
             TimeSpan elapsed = gametime.ElapsedGameTime;
             if (elapsed.TotalMilliseconds > 50)
             {
-                frameTime = TimeSpan.FromMilliseconds((double)(50f * d6.timeScale));
+                frameTime = TimeSpan.FromMilliseconds(50f * d6.timeScale);
                 totalTime = totalTime + frameTime;
 
                 updateTime = (float)frameTime.TotalSeconds;
@@ -1160,12 +1160,12 @@ namespace Griffon
             if (q.X * q.Y + q.Z * q.W == 0.5)
             {
                 retour.X = (float)(2f * Math.Atan2(q.X, q.W));
-                retour.Z = (float)(0f);
+                retour.Z = 0f;
             }
             else if (q.X * q.Y + q.Z * q.W  == -0.5)
             {
                 retour.X = (float)(-2f * Math.Atan2(q.X, q.W));
-                retour.Z = (float)(0f);
+                retour.Z = 0f;
             }
             return retour;
         }
