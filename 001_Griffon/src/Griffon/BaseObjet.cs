@@ -293,7 +293,7 @@ namespace Griffon
             {
                 d6.ListNoms.Remove(nom);
             }
-            for (int i = schedList.Count, i2 = 0; i2 < i; --i, --i2, ++i2)
+            for (int i = schedList.Count, i2 = 0; i2 < i; --i)
             {
                 schedList[i2].StopSched();
             }
@@ -309,7 +309,7 @@ namespace Griffon
         /// </summary>
         internal virtual void ReInit()
         {
-            for (int i = schedList.Count, i2 = 0; i2 < i; --i, --i2, ++i2)
+            for (int i = schedList.Count, i2 = 0; i2 < i; --i)
             {
                 schedList[i2].StopSched();
             }

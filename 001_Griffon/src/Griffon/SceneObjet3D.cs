@@ -375,7 +375,7 @@ namespace Griffon {
         internal override void DeleteRefs() {
             base.DeleteRefs();
             int i = listSet.Count;
-            for (int j = 0; j < i; i--, j--, j++) {
+            for (int j = 0; j < i; i--) {
                 List<SceneObjet3D> list = listSet[j];
                 RemovefromList(list);
             }
@@ -388,7 +388,7 @@ namespace Griffon {
             }
 
             i = mountList.Count;
-            for (int j = 0; j < i; i--, j--, j++) {
+            for (int j = 0; j < i; i--) {
                 SceneObjet3D mounted = mountList[j];
                 mounted.Unmount();
             }
@@ -504,7 +504,7 @@ namespace Griffon {
 
             Unmount();
             int i = mountList.Count;
-            for (int j = 0; j < i; i--, j--, j++) {
+            for (int j = 0; j < i; i--) {
                 SceneObjet3D mounted = mountList[j];
                 mounted.Unmount();
             }
