@@ -13,9 +13,8 @@ namespace LDgame
             openCallback = callback;
             visible = false;
             position = mesh.BoundingSphere.Center;
-            var p = mesh.Tag as System.Collections.Generic.List<Microsoft.Xna.Framework.BoundingBox>;
-            var b = p[0];
-            SetAsEvent(b, onTouch);
+            var bound = mesh.Tag as System.Collections.Generic.List<Microsoft.Xna.Framework.BoundingBox>;
+            SetAsEvent(bound[0], onTouch);
         }
 
         public void onTouch(Griffon.SceneObjet3D obj)

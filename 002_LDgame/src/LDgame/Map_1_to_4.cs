@@ -54,14 +54,13 @@ namespace LDgame
                 modele = "Maps/map1_back"
             };
 
-            Griffon.SceneObjet3D ecran = new Griffon.SceneObjet3D()
+            ldgame.ecran = new Griffon.SceneObjet3D()
             {
                 scenegraph = scene,
                 nom = "screen",
                 modele = "Models/screen",
                 shaderTechnique = "NoLighting2"
             };
-            ldgame.ecran = ecran;
             ecrans = new Microsoft.Xna.Framework.Graphics.Texture2D[3];
             ecrans[0] = scene.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>("Textures/comp1");
             ecrans[1] = scene.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>("Textures/comp1_chat");
@@ -146,14 +145,13 @@ namespace LDgame
                 modele = "Maps/map1_back"
             };
 
-            Griffon.SceneObjet3D ecran = new Griffon.SceneObjet3D()
+            ldgame.ecran = new Griffon.SceneObjet3D()
             {
                 scenegraph = scene,
                 nom = "screen",
                 modele = "Models/screen",
                 shaderTechnique = "NoLighting2"
             };
-            ldgame.ecran = ecran;
             ecrans = new Microsoft.Xna.Framework.Graphics.Texture2D[3];
             ecrans[0] = scene.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>("Textures/comp2");
             ecrans[1] = scene.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>("Textures/comp2_chat");
@@ -239,14 +237,13 @@ namespace LDgame
                 modele = "Maps/map1_back"
             };
 
-            Griffon.SceneObjet3D ecran = new Griffon.SceneObjet3D()
+            ldgame.ecran = new Griffon.SceneObjet3D()
             {
                 scenegraph = scene,
                 nom = "screen",
                 modele = "Models/screen",
                 shaderTechnique = "NoLighting2"
             };
-            ldgame.ecran = ecran;
             ecrans = new Microsoft.Xna.Framework.Graphics.Texture2D[3];
             ecrans[0] = scene.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>("Textures/comp3");
             ecrans[1] = scene.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>("Textures/comp3_chat");
@@ -329,14 +326,13 @@ namespace LDgame
                 modele = "Maps/map1_back"
             };
 
-            Griffon.SceneObjet3D ecran = new Griffon.SceneObjet3D()
+            ldgame.ecran = new Griffon.SceneObjet3D()
             {
                 scenegraph = scene,
                 nom = "screen",
                 modele = "Models/screen",
                 shaderTechnique = "NoLighting2"
             };
-            ldgame.ecran = ecran;
             ecrans = new Microsoft.Xna.Framework.Graphics.Texture2D[3];
             ecrans[0] = scene.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>("Textures/comp4");
             ecrans[1] = scene.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>("Textures/comp4_chat");

@@ -98,8 +98,7 @@ namespace LDgame
             timercallback.setCallback(timerfinish);
             timercallback.scene = scenegraph;
 
-            float rot=d6.random.Next(0, 180);
-            rotationY = rot;
+            rotationY = d6.random.Next(0, 180);
 
             if (!ldgame.moblist.Contains(this))
             {

@@ -82,7 +82,7 @@ namespace LDgame
                 }
 
                 ldgame.heros.lastAngle= ldgame.heros.rotationY;
-                ((SceneObjet3D)ldgame.camera).rotationY = ldgame.heros.rotationY + 180;
+                ldgame.camera.rotationY = ldgame.heros.rotationY + 180;
             }
             return ldgame.heros;
         }
@@ -95,8 +95,7 @@ namespace LDgame
             box.position = pos;
 
             System.Collections.Generic.List<BoundingBox> bound = mesh.Tag as System.Collections.Generic.List<BoundingBox>;
-            BoundingBox bound1 = bound[0];
-            box.SetAsEvent(bound1, callback);
+            box.SetAsEvent(bound[0], callback);
             return box;
 	    }
 

@@ -86,7 +86,7 @@ namespace LDgame
             fadetoblack = new SceneObjet2D();
             fadetoblack.immortal = true;
             fadetoblack.ContentCustom = ContentStatic;
-            ((BaseObjet)fadetoblack).nom = "fade";
+            fadetoblack.nom = "fade";
             fadetoblack.image = "UIs/white";
             fadetoblack.positionX = 0;
             fadetoblack.positionY = 0;
