@@ -256,22 +256,22 @@ namespace LDgame
             float minDist = 0;
             bool first = false;
             LockCible = null;
-            foreach (NPC a in ldgame.moblist)
+            foreach (NPC mob in ldgame.moblist)
             {
-                if (a.distanceFromHero < 5000f && !a.isDead)
+                if (mob.distanceFromHero < 5000f && !mob.isDead)
                 {
                     if (!first)
                     {
-                        minDist = a.distanceFromHero;
-                        LockCible = a;
+                        minDist = mob.distanceFromHero;
+                        LockCible = mob;
                         first = true;
                     }
                     else
                     {
-                        if (a.distanceFromHero < minDist)
+                        if (mob.distanceFromHero < minDist)
                         {
-                            minDist = a.distanceFromHero;
-                            LockCible = a;
+                            minDist = mob.distanceFromHero;
+                            LockCible = mob;
                         }
                     }
                 }

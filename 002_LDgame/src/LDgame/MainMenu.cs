@@ -10,7 +10,7 @@ namespace LDgame
         {
 
             
-            SceneObjet2D r = new SceneObjet2D()
+            SceneObjet2D titre = new SceneObjet2D()
             {
                 gui = this,
                 image = "UIs/start",

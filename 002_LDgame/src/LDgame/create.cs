@@ -54,12 +54,12 @@ namespace LDgame
         {
             string name = mesh.Name.ToLower();
             name = name.Replace("entry", "");
-            int num = 0;
-            if (d6.GetSubstring(name,1,1) == "_" || d6.GetSubstring(name, 1, 1) == "") num = Convert.ToInt32(name.Substring(0, 1));
-            else if (d6.GetSubstring(name, 2, 1) == "_" || d6.GetSubstring(name, 2, 1) == "") num = Convert.ToInt32(name.Substring(0, 2));
-            else if (d6.GetSubstring(name, 3, 1) == "_" || d6.GetSubstring(name, 3, 1) == "") num = Convert.ToInt32(name.Substring(0, 3));
+            int entry = 0;
+            if (d6.GetSubstring(name,1,1) == "_" || d6.GetSubstring(name, 1, 1) == "") entry = Convert.ToInt32(name.Substring(0, 1));
+            else if (d6.GetSubstring(name, 2, 1) == "_" || d6.GetSubstring(name, 2, 1) == "") entry = Convert.ToInt32(name.Substring(0, 2));
+            else if (d6.GetSubstring(name, 3, 1) == "_" || d6.GetSubstring(name, 3, 1) == "") entry = Convert.ToInt32(name.Substring(0, 3));
 
-            if (num != 0 && ldgame.EntryPoint == num)
+            if (entry != 0 && ldgame.EntryPoint == entry)
             {
                 ldgame.heros = new Heros(scene);
                 ldgame.heros.position = mesh.BoundingSphere.Center;
