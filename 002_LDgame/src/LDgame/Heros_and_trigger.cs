@@ -3,14 +3,14 @@ namespace LDgame
 
     public class trigger : Griffon.SceneObjet3D
     {
-        Griffon.CallbackContainer porteCallback;
-        Griffon.voidModObjet3D openCallback;
+        Griffon.CallbackContainer activateCallback;
+        Griffon.voidModObjet3D actionCallback;
 
         public trigger(Griffon.SceneGraph scene, Microsoft.Xna.Framework.Graphics.ModelMesh mesh, Griffon.voidModObjet3D callback)
         {
             scenegraph = scene;
-            porteCallback = new Griffon.CallbackContainer(scene, OpenDoor);
-            openCallback = callback;
+            activateCallback = new Griffon.CallbackContainer(scene, Activate);
+            actionCallback = callback;
             visible = false;
             position = mesh.BoundingSphere.Center;
             var bound = mesh.Tag as System.Collections.Generic.List<Microsoft.Xna.Framework.BoundingBox>;
@@ -27,17 +27,17 @@ namespace LDgame
 
         public void contextualPrompt()
         {
-            ldgame.heros.contextualCall = porteCallback;
+            ldgame.heros.contextualCall = activateCallback;
             ldgame.heros.inZone = true;
         }
 
-        public void OpenDoor()
+        public void Activate()
         {
             float angleToHero = GetAngleYto(ldgame.heros.position) + 180;
             float diff = CorrectionAnglePerfect(angleToHero - ldgame.heros.rotationY);
             if (System.Math.Abs(diff) < 80)
             {
-                openCallback(this);
+                actionCallback(this);
             }
         }
 
