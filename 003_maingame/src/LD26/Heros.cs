@@ -121,7 +121,7 @@ namespace LD26
 
             xgame.camera.modeLock = true;
             xgame.camera.cibleObjet3D = cameraPoint;
-            (xgame.camera as SceneObjet3D).rotationX = -40;
+            xgame.camera.rotationX = -40;
         }
 
         public void SoundSetup()
@@ -383,7 +383,7 @@ namespace LD26
         public void ContextualButton(bool val)
         {
             if (!val) return;
-            if ((contextualCall != null)) contextualCall.voidCallback();
+            if (contextualCall != null) contextualCall.voidCallback();
         }
 
         public void ContextualCallReset()
@@ -690,7 +690,7 @@ namespace LD26
             stick.X = -stick.X;
             float angle = 180;
             stickAngle = MathHelper.ToDegrees((float)Math.Atan2(stick.X, stick.Y));
-            angle = (xgame.camera as SceneObjet3D).rotationY + 180;
+            angle = xgame.camera.rotationY + 180;
             if (stick != Vector2.Zero)
             {
                 lastAngle = stickAngle + angle;
@@ -789,15 +789,15 @@ namespace LD26
 
         public void FixCamera()
         {
-            if ((xgame.camera as SceneObjet3D).rotationX > 20)
+            if (xgame.camera.rotationX > 20)
             {
-                (xgame.camera as SceneObjet3D).velocityAngular.X = 0;
-                (xgame.camera as SceneObjet3D).rotationX = 20;
+                xgame.camera.velocityAngular.X = 0;
+                xgame.camera.rotationX = 20;
             }
-            else if ((xgame.camera as SceneObjet3D).rotationX < -70)
+            else if (xgame.camera.rotationX < -70)
             {
-                (xgame.camera as SceneObjet3D).velocityAngular.X = 0;
-                (xgame.camera as SceneObjet3D).rotationX = -70;
+                xgame.camera.velocityAngular.X = 0;
+                xgame.camera.rotationX = -70;
             }
         }
 
@@ -805,18 +805,18 @@ namespace LD26
         {
             if (xgame.KeyboardPlayer && !gameControlCamera)
             {
-                (xgame.camera as SceneObjet3D).rotationX -= d6.mouseMove.Y / 4;
-                (xgame.camera as SceneObjet3D).rotationY -= d6.mouseMove.X / 4;
+                xgame.camera.rotationX -= d6.mouseMove.Y / 4;
+                xgame.camera.rotationY -= d6.mouseMove.X / 4;
 
-                if ((xgame.camera as SceneObjet3D).rotationX >= 20)
+                if (xgame.camera.rotationX >= 20)
                 {
-                    (xgame.camera as SceneObjet3D).velocityAngular.X = 0;
-                    (xgame.camera as SceneObjet3D).rotationX = 20;
+                    xgame.camera.velocityAngular.X = 0;
+                    xgame.camera.rotationX = 20;
                 }
-                else if ((xgame.camera as SceneObjet3D).rotationX <= -70)
+                else if (xgame.camera.rotationX <= -70)
                 {
-                    (xgame.camera as SceneObjet3D).velocityAngular.X = 0;
-                    (xgame.camera as SceneObjet3D).rotationX = -70;
+                    xgame.camera.velocityAngular.X = 0;
+                    xgame.camera.rotationX = -70;
                 }
             }
         }
@@ -831,25 +831,25 @@ namespace LD26
 
         public void pressestickdroitX(float val)
         {
-            (xgame.camera as SceneObjet3D).velocityAngular.Y = val * 200;
+            xgame.camera.velocityAngular.Y = val * 200;
         }
 
         public void pressestickdroitY(float val)
         {
             xgame.camera.RotateXto(xgame.camera.rotationX, TimeSpan.Zero);
-            if ((xgame.camera as SceneObjet3D).rotationX >= 20)
+            if (xgame.camera.rotationX >= 20)
             {
-                (xgame.camera as SceneObjet3D).velocityAngular.X = 0;
-                (xgame.camera as SceneObjet3D).rotationX = 20;
+                xgame.camera.velocityAngular.X = 0;
+                xgame.camera.rotationX = 20;
             }
-            else if ((xgame.camera as SceneObjet3D).rotationX <= -70)
+            else if (xgame.camera.rotationX <= -70)
             {
-                (xgame.camera as SceneObjet3D).velocityAngular.X = 0;
-                (xgame.camera as SceneObjet3D).rotationX = -70;
+                xgame.camera.velocityAngular.X = 0;
+                xgame.camera.rotationX = -70;
             }
             else
             {
-                (xgame.camera as SceneObjet3D).velocityAngular.X = val * 200;
+                xgame.camera.velocityAngular.X = val * 200;
             }
         }
 
