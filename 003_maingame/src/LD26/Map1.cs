@@ -267,10 +267,10 @@ namespace LD26
         public static void EndFail(SceneGraph scene)
         {
             scene.pause = true;
-            Fadetoblack.FadeAlpha(700, 255, EndMessageD, scene, new Map());
+            Fadetoblack.FadeAlpha(700, 255, EndMessageFail, scene, new Map());
         }
 
-        public static void EndMessageD(SceneGraph scene, Map map)
+        public static void EndMessageFail(SceneGraph scene, Map map)
         {
 
 
@@ -314,11 +314,11 @@ namespace LD26
         CleanupGlobals();
 
 
-        SceneObjet2D FailText = new SceneObjet2D();
-        FailText.ContentCustom = ContentStatic;
-        FailText.image = "UIs/missionaccomplished";
-        FailText.fullscreen = true;
-        FailText.layerDepth = 0.5f;
+        SceneObjet2D SuccessText = new SceneObjet2D();
+        SuccessText.ContentCustom = ContentStatic;
+        SuccessText.image = "UIs/missionaccomplished";
+        SuccessText.fullscreen = true;
+        SuccessText.layerDepth = 0.5f;
 
 
         Fadetoblack.FadeAlpha(1000, 0);
@@ -477,7 +477,7 @@ namespace LD26
 
 
 
-            MainMenu menu = new MainMenu();
+            new MainMenu();
 
         }
 
@@ -520,9 +520,9 @@ namespace LD26
                 MediaPlayer.Volume = 0.4f;
                 MediaPlayer.Stop();
                 MediaPlayer.IsRepeating = true;
-                Song song1 = MusicContent.Load<Song>("Musiques/" + musicName);
+                Song song = MusicContent.Load<Song>("Musiques/" + musicName);
   
-                MediaPlayer.Play(song1);
+                MediaPlayer.Play(song);
             }
 
         }
@@ -625,12 +625,12 @@ namespace LD26
 
             if (name.StartsWith("fall"))
             {
-                var event1 = create.EventBox(mesh, scenegraph , null);
+                var fallEvent = create.EventBox(mesh, scenegraph , null);
 
-                event1.onEventCollisionCallback = (val) => 
+                fallEvent.onEventCollisionCallback = (val) => 
                 {
-                    event1.onEventCollisionCallback = null;
-                    event1.collisionON = false;
+                    fallEvent.onEventCollisionCallback = null;
+                    fallEvent.collisionON = false;
 
                     heros.Fall();
 
