@@ -238,8 +238,8 @@ namespace LD26
     		ray.Position = position;ray.Position.Y += 50;
     		ray.Direction = Vector3.Down;
 
-			float dist2 = CheckRayDistance(ref ray);
-            positionY -= dist2 - 50;
+			float distanceDown = CheckRayDistance(ref ray);
+            positionY -= distanceDown - 50;
 		}
 		
 		private void FaceLaunch()
@@ -542,13 +542,13 @@ namespace LD26
 			
 			Vector3 normalToOther = Vector3.Normalize(destination - origine);
 			
-			Ray ir;	
-			ir = new Ray();
+			Ray ray;	
+			ray = new Ray();
 			
-			ir.Position = origine;
-    		ir.Direction = normalToOther;
+			ray.Position = origine;
+    		ray.Direction = normalToOther;
 			
-			float dist = xgame.heros.CheckRayDistance(ref ir);
+			float dist = xgame.heros.CheckRayDistance(ref ray);
 			if(dist == 0 || dist > Vector3.Distance(destination,origine))
 			{
 				return true;
